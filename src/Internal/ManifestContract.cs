@@ -19,3 +19,9 @@ internal sealed class ManifestRelease
     public bool Mandatory { get; set; }
     public ManifestPackage[] Packages { get; set; }
 }
+
+internal sealed class ManifestPackage
+{
+    public string RuntimeIdentifier { get; set; }
+    public string Url { get; set; }
+}
