@@ -68,7 +68,7 @@ internal sealed partial class SemanticVersionValue : IComparable<SemanticVersion
                 : string.CompareOrdinal(left, right);
             if (result != 0)
             {
-                return Math.Sign(result);
+                return result;
             }
         }
 
@@ -83,7 +83,7 @@ internal sealed partial class SemanticVersionValue : IComparable<SemanticVersion
     {
         return left.Length != right.Length
             ? left.Length.CompareTo(right.Length)
-            : Math.Sign(string.CompareOrdinal(left, right));
+            : string.CompareOrdinal(left, right);
     }
 
     [GeneratedRegex(
